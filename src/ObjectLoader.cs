@@ -321,8 +321,8 @@ namespace Geo3D
         {
             // Texture files sit next to the scene with the same base name and are tried in this
             // order: .png, .jpg, .bmp. A file that cannot be opened as an image is skipped.
-            string path = Path.GetDirectoryName(filename) + @"\";
-            string pathTexture = path + Path.GetFileNameWithoutExtension(filename);
+            string path = Path.GetDirectoryName(filename);
+            string pathTexture = Path.Combine(path, Path.GetFileNameWithoutExtension(filename));
 
             Bitmap b;
 

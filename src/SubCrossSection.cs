@@ -213,8 +213,9 @@ namespace Geo3D
                 GeoUTIL.AddTwoBitmaps(subCrossSectionBitmap, faultBitmap, 1024, bW, ref progress);
             }
 
-                // The texture is built from the merged bitmap, so faults appear in the 3D view.
+                // The textures are built from the merged bitmap, so faults appear in the 3D and 2D views.
                 subCrossSectionTexture3D = GeoUTIL.PrepareTextureFromBitmap(device,subCrossSectionBitmap);
+                subCrossSectionTexture2D = GeoUTIL.PrepareTextureFromBitmap(device, subCrossSectionBitmap);
             CreateSurface(scene3D);
             return 1;
             }
