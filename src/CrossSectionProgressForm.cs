@@ -22,6 +22,7 @@ namespace Geo3D
         private Scene3D scene3D;
         private SubCrossSection subCrossSection;
         private int result;
+        private Exception error;
 
         public CrossSectionProgressForm()
         {
@@ -43,9 +44,11 @@ namespace Geo3D
             progressBar1.Maximum = 2 * subCrossSection.subCrossSectionNormalizedPoints.Count + 1;
         }
 
-        // Gives 1 when the segment met a layer
+        // Gives 1 when the segment met a layer; throws what the work threw
         public int GetData()
         {
+            if (error != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
             return result;
         }
 
@@ -66,7 +69,10 @@ namespace Geo3D
 
         private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            result = (int)e.Result;
+            // Closes on failure too (the dialog has no close box); GetData reports the error
+            error = e.Error;
+            if (error == null)
+                result = (int)e.Result;
             Close();
         }
 

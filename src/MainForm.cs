@@ -26,6 +26,7 @@ namespace Geo3D
         private PreviewBorehole previewBorehole;
         private HorizontalCrossSection horizontalCrossSection;
         private float sliceDepth; // normalized depth of the horizontal slice
+        private bool loading; // the scene is filled on another thread and is not drawn meanwhile
         private Color fontColor = Color.White;
         private int colorIndex;
         public int mode; // 0 3D, 1 drill hole, 2 vertical section, 3 horizontal slice
@@ -96,9 +97,11 @@ namespace Geo3D
             progressBar.Maximum = (int)new FileInfo(filename).Length;
             BackgroundWorker bW = NewWorker();
             bW.DoWork += delegate { version = ObjectLoader.LoadG3D(device, scene3D, filename, bW); };
+            loading = true;
             bW.RunWorkerAsync();
             while (bW.IsBusy)
                 Application.DoEvents();
+            loading = false;
             statusLabel.Text = "";
 
             if (version == -1)
@@ -152,9 +155,12 @@ namespace Geo3D
             ObjectLoader.SaveG3D_20(scene3D, filename);
         }
 
+        // ClearScene frees the scene's parts; a new Scene3D drops its views, notes and settings too
         public void CloseScene()
         {
             scene3D.ClearScene();
+            scene3D = new Scene3D();
+            SetSuperiorityRange();
             ClearHorizontalCrossSection();
             if (previewBorehole != null)
                 previewBorehole.ClearPreviewBorehole();
@@ -435,7 +441,7 @@ namespace Geo3D
 
             if (mode == 2 && listCrossSections.SelectedIndex != -1)
                 RenderSelectedCrossSection();
-            else if (scene3D.objects3D.Count > 0)
+            else if (scene3D.objects3D.Count > 0 && !loading)
                 RenderScene();
 
             device.EndScene();
