@@ -398,7 +398,7 @@ namespace Geo3D
             menuLanguage.Text = rm.GetString("menu_Language");
             menuEnglish.Text = rm.GetString("menu_English");
             menuPolish.Text = rm.GetString("menu_Polish");
-            modeButtons[0].Text = rm.GetString("panel_Map");
+            modeButtons[0].Text = "3D";
             modeButtons[1].Text = rm.GetString("panel_Drill_hole");
             modeButtons[2].Text = rm.GetString("other_Cross_section");
             modeButtons[3].Text = rm.GetString("panel_Slice_map");
