@@ -564,9 +564,8 @@ namespace Geo3D
             if (e.Button == MouseButtons.Right)
             {
                 float scale = 2.0f / Math.Max(1, viewport.Height);
-                Vector2 moved = new Vector2(mouseDownTranslate.X + dx * scale, mouseDownTranslate.Y - dy * scale);
                 if (mode == 0 || mode == 3)
-                    translate = moved;
+                    translate = new Vector2(mouseDownTranslate.X + dx * scale, mouseDownTranslate.Y - dy * scale);
                 else
                     translate2D = new Vector2(mouseDownTranslate.X - dx * scale / scale2D, mouseDownTranslate.Y + dy * scale / scale2D);
                 viewport.Invalidate();

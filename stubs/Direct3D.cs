@@ -77,7 +77,6 @@ namespace Microsoft.DirectX.Direct3D
     public struct Material
     {
         public Color Diffuse;
-        public Color Ambient;
         public Color Emissive;
     }
 

@@ -78,15 +78,11 @@ namespace Microsoft.DirectX.Direct3D
 
     public struct IntersectInformation
     {
-        public int FaceIndex;
-        public float U;
-        public float V;
         public float Dist;
     }
 
     public struct GlyphMetricsFloat
     {
-        public float BlackBoxX;
         public float BlackBoxY;
         public float CellIncX;
         public float CellIncY;
@@ -197,9 +193,6 @@ namespace Microsoft.DirectX.Direct3D
                     continue;
 
                 IntersectInformation hit = new IntersectInformation();
-                hit.FaceIndex = f;
-                hit.U = u;
-                hit.V = w;
                 hit.Dist = dist;
                 hits.Add(hit);
             }
@@ -234,7 +227,6 @@ namespace Microsoft.DirectX.Direct3D
                 {
                     SizeF size = graphics.MeasureString(text[i].ToString(), font, PointF.Empty, StringFormat.GenericTypographic);
                     glyphMetrics[i].CellIncX = size.Width / font.SizeInPoints;
-                    glyphMetrics[i].BlackBoxX = glyphMetrics[i].CellIncX;
                     glyphMetrics[i].BlackBoxY = ascent;
                 }
             }
