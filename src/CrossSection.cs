@@ -94,7 +94,8 @@ namespace Geo3D
         public void RenderCrossSection(Device device, Scene3D scene3D, float zmax, float zmin, float length, int width, int height, float leftMargin, float rightMargin, float bottom, float top, ResourceManager rm)
         {
             // desenha o nome da cross section
-                Microsoft.DirectX.Direct3D.Font f = new Microsoft.DirectX.Direct3D.Font(device, new Font("Courier New", 8.0F, System.Drawing.FontStyle.Bold));
+                Font gdiFont = new Font("Courier New", 8.0F, System.Drawing.FontStyle.Bold);
+                Microsoft.DirectX.Direct3D.Font f = new Microsoft.DirectX.Direct3D.Font(device, gdiFont);
                 string textt = rm.GetString("crossSection_Geological_cross_section") + ": " + this.name;
                 int xt = (int)Math.Round(GeoUTIL.NormalizeValue(0f, 0f, width, leftMargin, rightMargin));
 
@@ -221,6 +222,10 @@ namespace Geo3D
                     int y = (int)Math.Round(GeoUTIL.NormalizeValue(scene3D.grid.nmin.Z - (compz * 0.4f), 0f, height - 47, top, bottom));
                     f.DrawText(null, (divisionsize).ToString("0.0") + "m", xt, y, System.Drawing.Color.White);
                 }
+
+                // Both fonts are made anew on every call, so they are freed here
+                f.Dispose();
+                gdiFont.Dispose();
         }
 
         /// <summary>

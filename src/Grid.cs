@@ -350,8 +350,9 @@ namespace Geo3D {
 
                 //Initialisation de la description
                 GlyphMetricsFloat[] desc;
-                // This replaces the mesh created for the same index in the 2D loop without
-                // disposing it, so only this second mesh is ever drawn or freed.
+                // This replaces the mesh created for the same index in the 2D loop, so that one
+                // is freed first.
+                descriptionX[i].Dispose();
                 descriptionX[i] = Mesh.TextFromFont(device, (System.Drawing.Font)font, Convert.ToString(divisionX[i]), 0, 0, out desc);
                 descriptionSizeX[i] = computeMeshSize(desc);
             }
@@ -383,6 +384,7 @@ namespace Geo3D {
                 indice++;
 
                 GlyphMetricsFloat[] desc;
+                descriptionY[i].Dispose();
                 descriptionY[i] = Mesh.TextFromFont(device, (System.Drawing.Font)font, Convert.ToString(divisionY[i]), 0, 0, out desc);
                 descriptionSizeY[i] = computeMeshSize(desc);
             }
@@ -405,6 +407,7 @@ namespace Geo3D {
                 descriptionZ[i] = Mesh.TextFromFont(device, (System.Drawing.Font)font, Convert.ToString(divisionZ[i]), 0, 0, out desc);
                 descriptionSizeZ[i] = computeMeshSize(desc);
             }
+            font.Dispose();
         }
 
         /// <summary>
@@ -557,6 +560,13 @@ namespace Geo3D {
             if (3 <= res_5 && res_5 <= 7) val = 5;
             if (3 <= res_2 && res_2 <= 7) val = 2;
 
+            // Ticks are whole numbers, so a step that is zero (no threshold or no divisor
+            // matched) or below 1 becomes 1.
+            if (val * deltai < 1) {
+                val = 1;
+                deltai = 1;
+            }
+
             //On stock la valeur de deltai avant modification
             float deltaiBis = deltai;
 
@@ -567,10 +577,8 @@ namespace Geo3D {
             else
                 n = ((int)(min / (deltaiBis * val)) + 1) * (deltaiBis * val);
             // The first tick is always added. The others are added only while they stay strictly
-            // below max. Ticks are cast to int, so steps below 1 (deltai of 0.1) collapse to
-            // repeated integers.
+            // below max.
             tabDiv.Add((int)n);
-            // If the step is 0, n never grows and this loop never ends.
             while (n < max) {
                 n = n + (val * deltaiBis);
                 if (n < max)

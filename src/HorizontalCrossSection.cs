@@ -38,11 +38,11 @@ namespace Geo3D
             sectionSurface[0].Tu = 0f;
             sectionSurface[0].Tv = 0f;
             Vector3 v00 = new Vector3(scene3D.nmin.X, min_Y, Zdef);
-            Vector3 v01 = new Vector3(scene3D.nmax.X, max_Y, scene3D.nmin.Z);
-            Vector3 v02 = new Vector3(scene3D.nmin.X, min_Y, scene3D.nmin.Z);
+            Vector3 v01 = new Vector3(scene3D.nmax.X, max_Y, Zdef);
+            Vector3 v02 = new Vector3(scene3D.nmin.X, max_Y, Zdef);
             v00.Subtract(v02);
             v01.Subtract(v02);
-            // The normal is the cross product of two edges taken from the model's bounding box,
+            // The normal is the cross product of two edges of the slice quad, so it lies along Z,
             // and the same normal is given to all six vertices.
             Vector3 norm = Vector3.Cross(v00, v01);
             sectionSurface[0].Normal = Vector3.Normalize(norm);
@@ -105,6 +105,8 @@ namespace Geo3D
             // The building image is edge-filtered with mode 0 and kept as the base bitmap; the
             // fault image, if any, is filtered with mode 1 and added onto it.
             bitmapHorizontalCrossSection = ExtBitmap.KirschFilter(bitmap, 0, false);
+            bitmap.Dispose();
+            image.Dispose();
 
             int result = PrepareCrossSectionSurfaceForFault(device, scene3D, Zdef, bW, ref progress);
 
@@ -116,12 +118,21 @@ namespace Geo3D
 
                 image = SurfaceLoader.SaveToStream(ImageFileFormat.Png, renderSurface);
                 Bitmap bitmap2 = (Bitmap)Image.FromStream(image);
+                Bitmap faultImage = bitmap2;
 
                 bitmap2 = ExtBitmap.KirschFilter(bitmap2, 1, false);
+                faultImage.Dispose();
+                image.Dispose();
 
                 GeoUTIL.AddTwoBitmaps(bitmapHorizontalCrossSection, bitmap2, surfaceSize, bW, ref progress);
+                bitmap2.Dispose();
             }
             renderTexture = GeoUTIL.PrepareTextureFromBitmap(device, bitmapHorizontalCrossSection, bW, ref progress);
+
+            // The offscreen target was only needed to draw the slice image.
+            renderSurface.Dispose();
+            t.Dispose();
+            renderTarget.Dispose();
         }
 
         /// <summary>
@@ -355,6 +366,8 @@ namespace Geo3D
                         {
                             prepareBorehole(scene3D, intersection, dicoLigne, i);
                         }
+                        // Sorted so that the k-th crossing of one row meets the k-th of the next
+                        dicoLigne.Sort();
                         dico.Add(dicoLigne);
 
                         /// update the progressive bar
@@ -386,17 +399,18 @@ namespace Geo3D
             {
                 float min_Y = scene3D.nmin.Y;
                 List<CustomVertex.PositionColored[]> currentCrossSectionForFault = new List<CustomVertex.PositionColored[]>();
-                // Each row is linked to the next, so the last row starts no segment; when the next
-                // row has no hit the segment stays at the same X.
+                // Each crossing of a row is linked to the same crossing of the next row, so the last
+                // row starts no segment; when the next row has no such hit the segment stays at
+                // the same X.
                 for (int i = 0; i < crossSectionForAllFault[j].Count - 1; i++)
                 {
                     for (int k = 0; k < crossSectionForAllFault[j][i].Count; k++)
                     {
-                        float depth1 = crossSectionForAllFault[j][i][0].distance;
-                        float depth2 = crossSectionForAllFault[j][i][0].distance;
-                        if (crossSectionForAllFault[j][i + 1].Count > 0)
+                        float depth1 = crossSectionForAllFault[j][i][k].distance;
+                        float depth2 = crossSectionForAllFault[j][i][k].distance;
+                        if (crossSectionForAllFault[j][i + 1].Count > k)
                         {
-                            depth2 = crossSectionForAllFault[j][i + 1][0].distance;
+                            depth2 = crossSectionForAllFault[j][i + 1][k].distance;
                         }
                         currentCrossSectionForFault.Add(GeoUTIL.MakeLine(depth1, depth2, min_Y, min_Y + height, 1f, Color.Red.ToArgb()));
                     }

@@ -64,6 +64,8 @@ namespace Geo3D
                                 // The texture is rebuilt with an alpha value of 128 before it is
                                 // uploaded as a Direct3D texture.
                                 scene3D.bitmapTexture = GeoUTIL.FastPrepareBitmapWithAlphaChannel(bmp, 128);
+                                // The copy is kept, so the picture file is let go
+                                bmp.Dispose();
                                 scene3D.texture = GeoUTIL.FastTextureFromBitmap(device, scene3D.bitmapTexture);
                             }
                         }
@@ -143,7 +145,8 @@ namespace Geo3D
             try
             {
                 // The sections are read in the same fixed order SaveG3D_20 writes them. Any error
-                // ends the load quietly and keeps whatever was added before the failure.
+                // empties the scene of what was added before the failure and goes on to the
+                // caller.
                 LoadGlobalParameters(scene3D, bf);
                 // Progress for this format is reported as the stream's byte position, not an item
                 // count.
@@ -167,7 +170,11 @@ namespace Geo3D
                 LoadAddInformation(scene3D, bf);
                 bW.ReportProgress((int)bf.BaseStream.Position);
             }
-            catch { }
+            catch
+            {
+                scene3D.ClearScene();
+                throw;
+            }
         }
 
         private static void LoadGlobalParameters(Scene3D scene3D, BinaryReader bf)
@@ -401,27 +408,28 @@ namespace Geo3D
         {
             // Writes the version 2 layout only. If scene3D is null, the file holds just the 4-byte
             // header.
-            FileStream fs = new FileStream(filename, FileMode.Create);
-            BinaryWriter bf = new BinaryWriter(fs);
-
-            // These four characters are the version 2 header that CheckFileVersion checks for;
-            // version 1 uses the same letters in a different order.
-            char[] header = new char[] { 'M', 'Z', 'W', 'K' };
-            bf.Write(header);
-
-            if (scene3D != null)
+            using (FileStream fs = new FileStream(filename, FileMode.Create))
+            using (BinaryWriter bf = new BinaryWriter(fs))
             {
-                SaveGlobalParameters(scene3D, bf);
-                SaveObjects(scene3D, bf);
-                SaveBoreholes(scene3D, bf);
-                SaveCrossSections(scene3D, bf);
-                SaveViews(scene3D, bf);
-                SaveInfos(scene3D, bf);
-                SaveAddInformation(scene3D, bf);
-            }
+                // These four characters are the version 2 header that CheckFileVersion checks for;
+                // version 1 uses the same letters in a different order.
+                char[] header = new char[] { 'M', 'Z', 'W', 'K' };
+                bf.Write(header);
 
-            bf.Close();
-            fs.Close();
+                if (scene3D != null)
+                {
+                    SaveGlobalParameters(scene3D, bf);
+                    SaveObjects(scene3D, bf);
+                    SaveBoreholes(scene3D, bf);
+                    SaveCrossSections(scene3D, bf);
+                    SaveViews(scene3D, bf);
+                    SaveInfos(scene3D, bf);
+                    SaveAddInformation(scene3D, bf);
+                }
+
+                bf.Close();
+                fs.Close();
+            }
         }
 
         // Saves global parameters to file G3D
@@ -577,53 +585,53 @@ namespace Geo3D
         /// </summary>
         public static Object3D LoadObject(Device device, string filename, int color, int type, System.ComponentModel.BackgroundWorker bW, ref int progress)
         {
-            StreamReader sr = new StreamReader(filename);
-
-            string line = sr.ReadLine();
-            Object3D obj;
-
-            // GoCAD TS
-            if (line.IndexOf("GOCAD TSurf 1") != -1)
+            using (StreamReader sr = new StreamReader(filename))
             {
-                obj = LoadTS(device, sr, filename, color, type, bW, ref progress);
-                sr.Close();
-                return obj;
-            }
+                // ReadLine returns null at end of file, which is read as an empty line
+                string line = sr.ReadLine() ?? "";
+                Object3D obj;
 
-            // VRML
-            if (line.IndexOf("#VRML V2.0 utf8") != -1)
-            {
-                obj = LoadVRML(device, sr, filename, color, type, bW, ref progress);
-                sr.Close();
-                return obj;
-            }
-
-            int X3D = 0;
-
-            if (line.IndexOf("xml version=\"1.0\"") != -1)
-            {
-                for (int i = 0; i < 10; i++)
+                // GoCAD TS
+                if (line.IndexOf("GOCAD TSurf 1") != -1)
                 {
-                    line = sr.ReadLine();
-                    // ReadLine returns null at end of file, so a file shorter than this window
-                    // would throw here.
-                    if (line.IndexOf("DOCTYPE X3D PUBLIC") != -1)
-                        X3D = 1;
-                    if (X3D == 1)
-                        break;
+                    obj = LoadTS(device, sr, filename, color, type, bW, ref progress);
+                    sr.Close();
+                    return obj;
                 }
-            }
 
-            // X3D
-            if (X3D == 1)
-            {
-                obj = LoadX3D(device, sr, filename, color, type, bW, ref progress);
+                // VRML
+                if (line.IndexOf("#VRML V2.0 utf8") != -1)
+                {
+                    obj = LoadVRML(device, sr, filename, color, type, bW, ref progress);
+                    sr.Close();
+                    return obj;
+                }
+
+                int X3D = 0;
+
+                if (line.IndexOf("xml version=\"1.0\"") != -1)
+                {
+                    for (int i = 0; i < 10; i++)
+                    {
+                        line = sr.ReadLine() ?? "";
+                        if (line.IndexOf("DOCTYPE X3D PUBLIC") != -1)
+                            X3D = 1;
+                        if (X3D == 1)
+                            break;
+                    }
+                }
+
+                // X3D
+                if (X3D == 1)
+                {
+                    obj = LoadX3D(device, sr, filename, color, type, bW, ref progress);
+                    sr.Close();
+                    return obj;
+                }
+
                 sr.Close();
-                return obj;
+                return null;
             }
-
-            sr.Close();
-            return null;
         }
 
         // Loads and creates Object3D from GoCAD TS format file
@@ -679,15 +687,20 @@ namespace Geo3D
                             break;
                     }
 
-                    // Maps the global ATOM vertex number j to a position in an earlier TFACE
-                    // block; for blocks of 4 and 5 vertices and j = 6, the loop stops at k = 1
-                    // with count = 9, so h = 5 - 3 - 1 = 1. ATOM numbers are taken as counting
-                    // from 1 across all blocks.
-                    int h = listAllV[k].Count - (count - j) - 1;
+                    // Maps the global ATOM vertex number j to a position in a TFACE block; for
+                    // blocks of 4 and 5 vertices and j = 6, the loop stops at k = 1 with count = 9,
+                    // so h = 5 - 3 - 1 = 1. ATOM numbers are taken as counting from 1 across all
+                    // blocks. A number past the stored blocks names a vertex of the current one.
+                    List<Vector3> block = listVertex;
+                    if (k < listAllV.Count)
+                        block = listAllV[k];
+                    else
+                        count += listVertex.Count;
+                    int h = block.Count - (count - j) - 1;
 
-                    float x = listAllV[k][h].X;
-                    float y = listAllV[k][h].Y;
-                    float z = listAllV[k][h].Z;
+                    float x = block[h].X;
+                    float y = block[h].Y;
+                    float z = block[h].Z;
 
                     Vector3 v = new Vector3(x, y, z);
                     listVertex.Add(v);
@@ -862,8 +875,9 @@ namespace Geo3D
             if (allPoints.Count > 0 && allCoordIndex.Count > 0)
             {
                 // These are character codes allowed in numbers; all other characters are dropped
-                // before splitting on spaces. Points also allow the decimal point and '+'.
-                int[] arrayCharsPoints = { 32, 43, 45, 46, 48, 49, 50, 51, 52, 53, 54, 55, 56, 57 };
+                // before splitting on spaces. Points also allow the decimal point, '+' and the
+                // exponent letters 'E' and 'e'.
+                int[] arrayCharsPoints = { 32, 43, 45, 46, 48, 49, 50, 51, 52, 53, 54, 55, 56, 57, 69, 101 };
                 int[] arrayCharsCoordIndex = { 32, 45, 48, 49, 50, 51, 52, 53, 54, 55, 56, 57 };
 
                 List<Vector3> listVertex = new List<Vector3>();
@@ -1001,6 +1015,9 @@ namespace Geo3D
         private static int CheckFileVersion(BinaryReader bf)
         {
             byte[] header = bf.ReadBytes(4);
+            // A file shorter than the header is no scene
+            if (header.Length < 4)
+                return -1;
 
             // 90,77,75,87 and 77,90,87,75 are the same four letters in different orders; see the
             // header written in SaveG3D_20.

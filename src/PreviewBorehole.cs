@@ -41,9 +41,10 @@ namespace Geo3D
 				verticalBoreholeLines.Clear();
 				verticalBoreholeFloat.Clear();
 				verticalBoreholeFloatDescription.Clear();
-				// The text meshes hold device resources, so they are released here and not just
-				// dropped from the list.
+				// The text meshes hold device resources, so they are released here before the list
+				// is emptied.
 				for (int i = 0; i < verticalBoreholeMeshDescription.Count; i++) verticalBoreholeMeshDescription[i].Dispose();
+				verticalBoreholeMeshDescription.Clear();
       }
     }
 
@@ -159,14 +160,15 @@ namespace Geo3D
 				borehole.RemoveAt(0);
 				x -= 0.1f;
 			}
+			font.Dispose();
 		}
 
     public void RenderPreviewBorehole(Device device, int width, Color color)
     {
+			// Saves the caller's world transform so it can be restored after drawing.
+			Matrix wordlTrans = device.Transform.World;
 			try
 			{
-				// Saves the caller's world transform so it can be restored after drawing.
-				Matrix wordlTrans = device.Transform.World;
 				device.Transform.World = Matrix.Translation(0.0f, 0.0f, -2.0f);
 
 				device.RenderState.Lighting = false;
@@ -201,11 +203,15 @@ namespace Geo3D
 					device.Transform.World = device.Transform.World * Matrix.Translation(0.0f, -0.1f, 0.0f);
 					verticalBoreholeMeshDescription[j].DrawSubset(0);
 				}
-
+			}
+			catch {}
+			finally
+			{
+				// The caller's transform and states come back even when drawing fails
+				device.RenderState.Lighting = true;
 				device.Transform.World = wordlTrans;
 				device.Material = new Material();
 			}
-			catch {}
     }
 
     public void UpdatePreviewBorehole(Device device, Scene3D scene3D, Color color)

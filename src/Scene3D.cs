@@ -190,7 +190,7 @@ namespace Geo3D
         /// center holds half-extents, not a midpoint. The axis with the largest half-extent gets
         /// [_MIN,_MAX] and the others are scaled by their ratio to it, which keeps proportions. For
         /// example, half-extents (100,50,10) with ±1 give X ±1, Y ±0.5 and Z ±0.1. X is the default
-        /// and only wins ties. The (-a)/(-b) forms equal a/b.
+        /// and wins ties with it; Y wins a tie with Z. The (-a)/(-b) forms equal a/b.
         /// </summary>
         private void SetNormalizeMaxMinSceneCoordinate(float _MAX, float _MIN, Vector3 center)
         {
@@ -201,9 +201,9 @@ namespace Geo3D
             float NORMALIZE_MAXZ = _MAX * center.Z / center.X;
             float NORMALIZE_MINZ = _MIN * (-center.Z) / (-center.X);
 
-            // The comparisons are strict, so when Y and Z tie as largest and both exceed X,
-            // neither branch runs and X-based scaling stays.
-            if (center.Y > center.X && center.Y > center.Z)
+            // When Y and Z tie as largest and both exceed X, the Y branch runs and both get the
+            // full range.
+            if (center.Y > center.X && center.Y >= center.Z)
             {
                 NORMALIZE_MAXX = _MAX * center.X / center.Y;
                 NORMALIZE_MINX = _MIN * (-center.X) / (-center.Y);

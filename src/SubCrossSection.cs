@@ -201,7 +201,9 @@ namespace Geo3D
             MakeSubCrossSection(scene3D, sectionData, totalPoints, bW, ref progress);
 
             subCrossSectionBitmap = RenderToTexture(device, scene3D, 1);
+            Bitmap unfiltered = subCrossSectionBitmap;
             subCrossSectionBitmap = ExtBitmap.KirschFilter(subCrossSectionBitmap, 0, false);
+            unfiltered.Dispose();
             
            
                 // The fault overlay is rendered and merged only when the scene holds at least one
@@ -209,8 +211,11 @@ namespace Geo3D
                 if (PrepareSubCrossSectionDataForFault(scene3D, bW, ref progress) == 1)
             {
                 Bitmap faultBitmap = RenderToTexture(device, scene3D, 2);
+                Bitmap faultLines = faultBitmap;
                 faultBitmap = ExtBitmap.KirschFilter(faultBitmap, 1, false);
+                faultLines.Dispose();
                 GeoUTIL.AddTwoBitmaps(subCrossSectionBitmap, faultBitmap, 1024, bW, ref progress);
+                faultBitmap.Dispose();
             }
 
                 // The textures are built from the merged bitmap, so faults appear in the 3D and 2D views.
@@ -323,6 +328,8 @@ namespace Geo3D
                             PrepareBoreholeData(allHits, sectionPoints, scene3D.objects3D[i].color, i);
                         }
 
+                        // Sorted so that the k-th crossing of one column meets the k-th of the next
+                        sectionPoints.Sort();
                         subCrossSectionForFault.Add(sectionPoints);
                     }
                     subCrossSectionForAllFault.Add(subCrossSectionForFault);
@@ -367,14 +374,15 @@ namespace Geo3D
                 {
                     for (int k = 0; k < subCrossSectionForAllFault[i][j].Count; k++)
                     {
-                        // When the next column has no hit for this fault, zFinish stays at zStart
-                        // and the segment is drawn flat.
-                        zStart = subCrossSectionForAllFault[i][j][0].distance;
-                        zFinish = subCrossSectionForAllFault[i][j][0].distance;
+                        // Each crossing joins the same crossing of the next column. When the next
+                        // column has no such hit, zFinish stays at zStart and the segment is drawn
+                        // flat.
+                        zStart = subCrossSectionForAllFault[i][j][k].distance;
+                        zFinish = subCrossSectionForAllFault[i][j][k].distance;
 
-                        if (subCrossSectionForAllFault[i][j + 1].Count > 0)
+                        if (subCrossSectionForAllFault[i][j + 1].Count > k)
                         {
-                            zFinish = subCrossSectionForAllFault[i][j + 1][0].distance;
+                            zFinish = subCrossSectionForAllFault[i][j + 1][k].distance;
                         }
                         
                         subCrossSection.Add(GeoUTIL.MakeLine(xStart, xStart + slice, zStart, zFinish, 1,Color.Red.ToArgb()));
@@ -586,10 +594,18 @@ namespace Geo3D
             //We save the projection of the surface as bitmap and get it back as bitmap
             GraphicsStream gStream = SurfaceLoader.SaveToStream(ImageFileFormat.Bmp, surface);
             Bitmap bit = (Bitmap)Bitmap.FromStream(gStream);
+            Bitmap read = bit;
 
             // The clear color has alpha 0. The alpha pass is applied to the bitmap read back from
             // the BMP stream.
             bit = GeoUTIL.FastPrepareBitmapWithAlphaChannel(bit);
+
+            // The picture is copied out, so the offscreen target and the stream are freed
+            read.Dispose();
+            gStream.Dispose();
+            surface.Dispose();
+            renderTexture.Dispose();
+            rendersurface.Dispose();
 
             return bit;
 
@@ -836,7 +852,11 @@ namespace Geo3D
             Byte[] buffer = bf.ReadBytes(size);
             // A single stored bitmap feeds both the 2D and the 3D texture.
             this.subCrossSectionBitmap = GeoUTIL.BytesToBitmap(buffer);
-            this.subCrossSectionBitmap = GeoUTIL.FastPrepareBitmapWithAlphaChannel(new Bitmap(this.subCrossSectionBitmap));
+            Bitmap decoded = this.subCrossSectionBitmap;
+            Bitmap copy = new Bitmap(decoded);
+            this.subCrossSectionBitmap = GeoUTIL.FastPrepareBitmapWithAlphaChannel(copy);
+            copy.Dispose();
+            decoded.Dispose();
             this.subCrossSectionTexture2D = GeoUTIL.FastTextureFromBitmap(device, this.subCrossSectionBitmap);
             this.subCrossSectionTexture3D = GeoUTIL.FastTextureFromBitmap(device, this.subCrossSectionBitmap);
             

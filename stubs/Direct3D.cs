@@ -149,7 +149,7 @@ namespace Microsoft.DirectX.Direct3D
         }
     }
 
-    public class Surface
+    public class Surface : IDisposable
     {
         public readonly int Width;
         public readonly int Height;
@@ -159,9 +159,13 @@ namespace Microsoft.DirectX.Direct3D
             Width = width;
             Height = height;
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class RenderToSurface
+    public class RenderToSurface : IDisposable
     {
         public RenderToSurface(Device device, int width, int height, Format format, bool depthStencil, DepthFormat depthStencilFormat)
         {
@@ -172,6 +176,10 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         public void EndScene(Filter mipFilter)
+        {
+        }
+
+        public void Dispose()
         {
         }
     }

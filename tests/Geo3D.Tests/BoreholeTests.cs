@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Xunit;
 
@@ -24,6 +25,15 @@ namespace Geo3D.Tests
             List<float> labels = (List<float>)typeof(PreviewBorehole).GetField("verticalBoreholeFloatDescription", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(preview);
             // One label a layer, at its top
             Assert.Equal(new[] { 0.0, -100.0 }, labels.Select(z => Math.Round(z, 2)));
+
+            // A preview that met no layer draws nothing and leaves the caller's transform and lighting
+            PreviewBorehole empty = new PreviewBorehole(5, 5);
+            empty.CreatePreviewBorehole(device, scene, Color.Gray);
+            Matrix world = Matrix.Translation(1, 2, 3);
+            device.Transform.World = world;
+            empty.RenderPreviewBorehole(device, 800, Color.Gray);
+            Assert.Equal(world, device.Transform.World);
+            Assert.True(device.RenderState.Lighting);
 
             Borehole borehole = new Borehole();
             borehole.CreateBorehole(scene, 300, 400);
@@ -48,6 +58,11 @@ namespace Geo3D.Tests
             Application.ThreadException -= record;
             Assert.Null(thrown);
             Assert.NotNull(profile.device);
+
+            // Updated where no layer is left, the preview keeps none of its freed label meshes
+            scene.objects3D.Clear();
+            preview.UpdatePreviewBorehole(device, scene, Color.Gray);
+            Assert.Empty((List<Mesh>)typeof(PreviewBorehole).GetField("verticalBoreholeMeshDescription", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(preview));
         }
     }
 }

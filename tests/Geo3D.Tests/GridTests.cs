@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Xunit;
@@ -33,6 +34,14 @@ namespace Geo3D.Tests
                 grid.RenderGrid(device, superiority, 0);
                 Assert.Equal(world, device.Transform.World);
             }
+
+            // A flat layer and a range under two units still get whole, distinct ticks
+            Scene3D flat = new Scene3D();
+            flat.objects3D.Add(TestScene.Box(device, "Flat", Color.Red, new Vector3(0, 0, 5), new Vector3(1000, 1.5f, 5)));
+            flat.NormalizeObjectCoordinate(1.0f, -1.0f);
+            Assert.True(Task.Run(() => flat.PrepareGrid(device, 1.0f, Color.White)).Wait(20000));
+            Assert.Equal(new[] { 0, 1 }, flat.grid.divisionY);
+            Assert.Equal(new[] { 5 }, flat.grid.divisionZ);
         }
     }
 }

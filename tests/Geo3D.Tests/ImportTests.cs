@@ -40,7 +40,7 @@ namespace Geo3D.Tests
 
             Object3D vrml = Import(".wrl", OBJ_TYPE.BUILDING,
                 "#VRML V2.0 utf8", "Shape {", "  geometry IndexedFaceSet {", "    coord Coordinate {",
-                "      point [", "        0 0 0, 1000 0 0,", "        0 500 -50.5, 1000 500 -50.5", "      ]", "    }",
+                "      point [", "        0 0 0, 1000 0 0,", "        0 5e2 -50.5, 1.0E3 500 -5.05e+1", "      ]", "    }",
                 "    coordIndex [", "      0, 1, 2, -1,", "      1, 3, 2, -1", "    ]", "  }", "}");
             Assert.Equal(new[] { V(0, 0, 0), V(1000, 0, 0), V(0, 500, -50.5f), V(1000, 500, -50.5f) }, vrml.vertexes3D);
             Assert.Equal(new uint[] { 0, 1, 2, 1, 3, 2 }, TestScene.Indices(vrml));

@@ -118,6 +118,12 @@ namespace Geo3D.Tests
             Scene3D read = new Scene3D();
             Assert.Equal(2, ObjectLoader.LoadG3D(device, read, path, TestScene.Worker()));
             TestScene.Prepare(read, device);
+            // A file that breaks off fails as a whole and leaves nothing loaded
+            byte[] whole = File.ReadAllBytes(path);
+            File.WriteAllBytes(path, whole.Take(whole.Length / 2).ToArray());
+            Scene3D cut = new Scene3D();
+            Assert.ThrowsAny<System.Exception>(() => ObjectLoader.LoadG3D(device, cut, path, TestScene.Worker()));
+            Assert.Empty(cut.objects3D);
             File.Delete(path);
 
             Assert.Equal(new[] { "Sand", "Clay", "Fault" }, read.objects3D.Select(o => o.name));

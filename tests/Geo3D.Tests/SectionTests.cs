@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -80,6 +81,15 @@ namespace Geo3D.Tests
         {
             Device device = TestScene.NewDevice();
             Scene3D scene = TestScene.TwoBlocks(device);
+            // A fault of two walls, at x 200 and 800, that each scan row at the plane crosses twice
+            Object3D fault = new Object3D();
+            fault.name = "Fault";
+            fault.type = OBJ_TYPE.FAULT;
+            fault.color = Color.Yellow;
+            Vector3[] walls = new[] { 200f, 800f }.SelectMany(x => new[] { new Vector3(x, 0, 0), new Vector3(x, 500, 0), new Vector3(x, 0, -200), new Vector3(x, 500, -200) }).ToArray();
+            fault.PrepareMesh(device, walls, new[] { new Face(0, 1, 2), new Face(1, 3, 2), new Face(4, 5, 6), new Face(5, 7, 6) });
+            scene.AddObjectToScene(device, fault, 1.0f, OBJ_TYPE.FAULT, Color.White);
+            TestScene.Prepare(scene, device);
             FieldInfo cutField = typeof(HorizontalCrossSection).GetField("meshCrossSection", BindingFlags.NonPublic | BindingFlags.Instance);
             float z = GeoUTIL.NormalizeValue(-50, scene.nmax.Z, scene.nmin.Z, scene.max.Z, scene.min.Z);
 
@@ -94,6 +104,9 @@ namespace Geo3D.Tests
             Assert.Equal(12, cut[1].NumberFaces);
             Assert.True(Heights(cut[1]).Max() < z);
             Assert.Equal(new Size(256, 256), slice.bitmapHorizontalCrossSection.Size);
+            List<List<CustomVertex.PositionColored[]>> traces = (List<List<CustomVertex.PositionColored[]>>)typeof(HorizontalCrossSection).GetField("crossSectionForFaults", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(slice);
+            Assert.Equal(new[] { 200f, 800f }.Select(x => Math.Round(TestScene.Normalize(scene, x, 0).X, 3)),
+                Assert.Single(traces).Select(line => Math.Round(line[0].X, 3)).Distinct().OrderBy(x => x));
             Assert.NotNull(slice.renderTexture);
 
             float deeper = GeoUTIL.NormalizeValue(-150, scene.nmax.Z, scene.nmin.Z, scene.max.Z, scene.min.Z);
