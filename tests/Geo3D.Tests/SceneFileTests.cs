@@ -91,13 +91,7 @@ namespace Geo3D.Tests
         {
             Device device = TestScene.NewDevice();
             Scene3D scene = TestScene.TwoBlocks(device);
-            Object3D fault = new Object3D();
-            fault.name = "Fault";
-            fault.type = OBJ_TYPE.FAULT;
-            fault.color = Color.Yellow;
-            fault.PrepareMesh(device, new[] { new Vector3(100, 100, 0), new Vector3(900, 100, -150), new Vector3(100, 400, -150) }, new[] { new Face(0, 1, 2) });
-            scene.AddObjectToScene(device, fault, 1.0f, OBJ_TYPE.FAULT, Color.White);
-            TestScene.Prepare(scene, device);
+            TestScene.AddFault(scene, device, new[] { new Vector3(100, 100, 0), new Vector3(900, 100, -150), new Vector3(100, 400, -150) }, new[] { new Face(0, 1, 2) });
 
             Borehole borehole = new Borehole();
             borehole.CreateBorehole(scene, 300, 400);

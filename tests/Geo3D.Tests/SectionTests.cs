@@ -82,14 +82,8 @@ namespace Geo3D.Tests
             Device device = TestScene.NewDevice();
             Scene3D scene = TestScene.TwoBlocks(device);
             // A fault of two walls, at x 200 and 800, that each scan row at the plane crosses twice
-            Object3D fault = new Object3D();
-            fault.name = "Fault";
-            fault.type = OBJ_TYPE.FAULT;
-            fault.color = Color.Yellow;
             Vector3[] walls = new[] { 200f, 800f }.SelectMany(x => new[] { new Vector3(x, 0, 0), new Vector3(x, 500, 0), new Vector3(x, 0, -200), new Vector3(x, 500, -200) }).ToArray();
-            fault.PrepareMesh(device, walls, new[] { new Face(0, 1, 2), new Face(1, 3, 2), new Face(4, 5, 6), new Face(5, 7, 6) });
-            scene.AddObjectToScene(device, fault, 1.0f, OBJ_TYPE.FAULT, Color.White);
-            TestScene.Prepare(scene, device);
+            TestScene.AddFault(scene, device, walls, new[] { new Face(0, 1, 2), new Face(1, 3, 2), new Face(4, 5, 6), new Face(5, 7, 6) });
             FieldInfo cutField = typeof(HorizontalCrossSection).GetField("meshCrossSection", BindingFlags.NonPublic | BindingFlags.Instance);
             float z = GeoUTIL.NormalizeValue(-50, scene.nmax.Z, scene.nmin.Z, scene.max.Z, scene.min.Z);
 

@@ -74,6 +74,18 @@ namespace Geo3D.Tests
             return scene;
         }
 
+        /// <summary>A yellow fault surface named "Fault", imported into the scene.</summary>
+        public static void AddFault(Scene3D scene, Device device, Vector3[] vertices, Face[] faces)
+        {
+            Object3D fault = new Object3D();
+            fault.name = "Fault";
+            fault.type = OBJ_TYPE.FAULT;
+            fault.color = Color.Yellow;
+            fault.PrepareMesh(device, vertices, faces);
+            scene.AddObjectToScene(device, fault, 1.0f, OBJ_TYPE.FAULT, Color.White);
+            Prepare(scene, device);
+        }
+
         /// <summary>What the program does after a load or an import.</summary>
         public static void Prepare(Scene3D scene, Device device)
         {
