@@ -27,19 +27,17 @@ namespace Geo3D
             int hauteurTab = surfaceSize;
             int largeurTab = surfaceSize;
 
-            // The names are swapped: max_Y holds the lower bound nmin.Y and min_Y the upper bound
-            // nmax.Y, and the quad below uses them in that sense.
-            float max_Y = scene3D.nmin.Y;
-            float min_Y = scene3D.nmax.Y;
+            float min_Y = scene3D.nmin.Y;
+            float max_Y = scene3D.nmax.Y;
             // Six vertices make two triangles (0,1,2 and 3,4,5) that span the model's X-Y extent
             // at Zdef, with texture coordinates 0 to 1 on each axis.
             sectionSurface = new CustomVertex.PositionNormalTextured[6];
-            sectionSurface[0].Position = new Vector3(scene3D.nmin.X, min_Y, Zdef);
+            sectionSurface[0].Position = new Vector3(scene3D.nmin.X, max_Y, Zdef);
             sectionSurface[0].Tu = 0f;
             sectionSurface[0].Tv = 0f;
-            Vector3 v00 = new Vector3(scene3D.nmin.X, min_Y, Zdef);
-            Vector3 v01 = new Vector3(scene3D.nmax.X, max_Y, Zdef);
-            Vector3 v02 = new Vector3(scene3D.nmin.X, max_Y, Zdef);
+            Vector3 v00 = new Vector3(scene3D.nmin.X, max_Y, Zdef);
+            Vector3 v01 = new Vector3(scene3D.nmax.X, min_Y, Zdef);
+            Vector3 v02 = new Vector3(scene3D.nmin.X, min_Y, Zdef);
             v00.Subtract(v02);
             v01.Subtract(v02);
             // The normal is the cross product of two edges of the slice quad, so it lies along Z,
@@ -47,27 +45,27 @@ namespace Geo3D
             Vector3 norm = Vector3.Cross(v00, v01);
             sectionSurface[0].Normal = Vector3.Normalize(norm);
 
-            sectionSurface[1].Position = new Vector3(scene3D.nmax.X, min_Y, Zdef);
+            sectionSurface[1].Position = new Vector3(scene3D.nmax.X, max_Y, Zdef);
             sectionSurface[1].Tu = 1f;
             sectionSurface[1].Tv = 0f;
             sectionSurface[1].Normal = Vector3.Normalize(norm);
 
-            sectionSurface[2].Position = new Vector3(scene3D.nmin.X, max_Y, Zdef);
+            sectionSurface[2].Position = new Vector3(scene3D.nmin.X, min_Y, Zdef);
             sectionSurface[2].Tu = 0f;
             sectionSurface[2].Tv = 1f;
             sectionSurface[2].Normal = Vector3.Normalize(norm);
 
-            sectionSurface[3].Position = new Vector3(scene3D.nmax.X, min_Y, Zdef);
+            sectionSurface[3].Position = new Vector3(scene3D.nmax.X, max_Y, Zdef);
             sectionSurface[3].Tu = 1f;
             sectionSurface[3].Tv = 0f;
             sectionSurface[3].Normal = Vector3.Normalize(norm);
 
-            sectionSurface[4].Position = new Vector3(scene3D.nmax.X, max_Y, Zdef);
+            sectionSurface[4].Position = new Vector3(scene3D.nmax.X, min_Y, Zdef);
             sectionSurface[4].Tu = 1f;
             sectionSurface[4].Tv = 1f;
             sectionSurface[4].Normal = Vector3.Normalize(norm);
 
-            sectionSurface[5].Position = new Vector3(scene3D.nmin.X, max_Y, Zdef);
+            sectionSurface[5].Position = new Vector3(scene3D.nmin.X, min_Y, Zdef);
             sectionSurface[5].Tu = 0f;
             sectionSurface[5].Tv = 1f;
             sectionSurface[5].Normal = Vector3.Normalize(norm);
