@@ -292,7 +292,7 @@ namespace Geo3D {
                 GlyphMetricsFloat[] descX;
                 // The font has size 1, so glyph metrics come out in font units. RenderGrid scales
                 // them by its size factor.
-                descriptionX[i] = Mesh.TextFromFont(device, (System.Drawing.Font)font, Convert.ToString(divisionX[i]), 0, 0, out descX);
+                descriptionX[i] = Mesh.TextFromFont(device, font, Convert.ToString(divisionX[i]), 0, 0, out descX);
                 descriptionSizeX[i] = computeMeshSize(descX);
             }
 
@@ -311,7 +311,7 @@ namespace Geo3D {
                 indice++;
 
                 GlyphMetricsFloat[] descY;
-                descriptionY[i] = Mesh.TextFromFont(device, (System.Drawing.Font)font, Convert.ToString(divisionY[i]), 0, 0, out descY);
+                descriptionY[i] = Mesh.TextFromFont(device, font, Convert.ToString(divisionY[i]), 0, 0, out descY);
                 descriptionSizeY[i] = computeMeshSize(descY);
             }
             
@@ -353,7 +353,7 @@ namespace Geo3D {
                 // This replaces the mesh created for the same index in the 2D loop, so that one
                 // is freed first.
                 descriptionX[i].Dispose();
-                descriptionX[i] = Mesh.TextFromFont(device, (System.Drawing.Font)font, Convert.ToString(divisionX[i]), 0, 0, out desc);
+                descriptionX[i] = Mesh.TextFromFont(device, font, Convert.ToString(divisionX[i]), 0, 0, out desc);
                 descriptionSizeX[i] = computeMeshSize(desc);
             }
 
@@ -385,7 +385,7 @@ namespace Geo3D {
 
                 GlyphMetricsFloat[] desc;
                 descriptionY[i].Dispose();
-                descriptionY[i] = Mesh.TextFromFont(device, (System.Drawing.Font)font, Convert.ToString(divisionY[i]), 0, 0, out desc);
+                descriptionY[i] = Mesh.TextFromFont(device, font, Convert.ToString(divisionY[i]), 0, 0, out desc);
                 descriptionSizeY[i] = computeMeshSize(desc);
             }
             
@@ -404,7 +404,7 @@ namespace Geo3D {
                 indice++;
 
                 GlyphMetricsFloat[] desc;
-                descriptionZ[i] = Mesh.TextFromFont(device, (System.Drawing.Font)font, Convert.ToString(divisionZ[i]), 0, 0, out desc);
+                descriptionZ[i] = Mesh.TextFromFont(device, font, Convert.ToString(divisionZ[i]), 0, 0, out desc);
                 descriptionSizeZ[i] = computeMeshSize(desc);
             }
             font.Dispose();
@@ -567,20 +567,17 @@ namespace Geo3D {
                 deltai = 1;
             }
 
-            //On stock la valeur de deltai avant modification
-            float deltaiBis = deltai;
-
             Single n;
             //On subdivise le tableau entre min et max
             if (min <= 0)
-                n = ((int)(min / (deltaiBis * val))) * (deltaiBis * val);
+                n = ((int)(min / (deltai * val))) * (deltai * val);
             else
-                n = ((int)(min / (deltaiBis * val)) + 1) * (deltaiBis * val);
+                n = ((int)(min / (deltai * val)) + 1) * (deltai * val);
             // The first tick is always added. The others are added only while they stay strictly
             // below max.
             tabDiv.Add((int)n);
             while (n < max) {
-                n = n + (val * deltaiBis);
+                n = n + (val * deltai);
                 if (n < max)
                     tabDiv.Add((int)n);
             }

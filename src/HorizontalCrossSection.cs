@@ -517,7 +517,7 @@ namespace Geo3D
             {
                 // tabInst holds one code per face, in the same order as the index buffer, so face
                 // i/3 reads its own code.
-                inst = (byte)tabInst[i / 3];
+                inst = tabInst[i / 3];
 
                 if (inst != 0)
                 {

@@ -179,15 +179,15 @@ namespace Geo3D
 
         private static void LoadGlobalParameters(Scene3D scene3D, BinaryReader bf)
         {
-            scene3D.max = new Vector3((float)bf.ReadSingle(), (float)bf.ReadSingle(), (float)bf.ReadSingle());
-            scene3D.min = new Vector3((float)bf.ReadSingle(), (float)bf.ReadSingle(), (float)bf.ReadSingle());
-            scene3D.nmax = new Vector3((float)bf.ReadSingle(), (float)bf.ReadSingle(), (float)bf.ReadSingle());
-            scene3D.nmin = new Vector3((float)bf.ReadSingle(), (float)bf.ReadSingle(), (float)bf.ReadSingle());
-            scene3D.distanceZ = (float)bf.ReadSingle();
-            scene3D.orientation.W = (float)bf.ReadSingle();
-            scene3D.orientation.X = (float)bf.ReadSingle();
-            scene3D.orientation.Y = (float)bf.ReadSingle();
-            scene3D.orientation.Z = (float)bf.ReadSingle();
+            scene3D.max = new Vector3(bf.ReadSingle(), bf.ReadSingle(), bf.ReadSingle());
+            scene3D.min = new Vector3(bf.ReadSingle(), bf.ReadSingle(), bf.ReadSingle());
+            scene3D.nmax = new Vector3(bf.ReadSingle(), bf.ReadSingle(), bf.ReadSingle());
+            scene3D.nmin = new Vector3(bf.ReadSingle(), bf.ReadSingle(), bf.ReadSingle());
+            scene3D.distanceZ = bf.ReadSingle();
+            scene3D.orientation.W = bf.ReadSingle();
+            scene3D.orientation.X = bf.ReadSingle();
+            scene3D.orientation.Y = bf.ReadSingle();
+            scene3D.orientation.Z = bf.ReadSingle();
         }
 
         private static void LoadObjects(Device device, Scene3D scene3D, BinaryReader bf, System.ComponentModel.BackgroundWorker bW)
@@ -224,7 +224,7 @@ namespace Geo3D
                 int vertexCount = bf.ReadInt32();
                 for (int j = 0; j < vertexCount; j++)
                 {
-                    Vector3 vertex = new Vector3((float)bf.ReadSingle(), (float)bf.ReadSingle(), (float)bf.ReadSingle());
+                    Vector3 vertex = new Vector3(bf.ReadSingle(), bf.ReadSingle(), bf.ReadSingle());
 
                     if (maxx < vertex.X)
                         maxx = vertex.X;
@@ -292,9 +292,9 @@ namespace Geo3D
                 {
                     for (int j = 0; j < scene3D.objects3D[i].vertexes3D.Length; j++)
                     {
-                        scene3D.objects3D[i].vertexes3D[j].X = Convert.ToSingle(GeoUTIL.NormalizeValue(scene3D.objects3D[i].vertexes3D[j].X, max.X, min.X, nmax.X, nmin.X));
-                        scene3D.objects3D[i].vertexes3D[j].Y = Convert.ToSingle(GeoUTIL.NormalizeValue(scene3D.objects3D[i].vertexes3D[j].Y, max.Y, min.Y, nmax.Y, nmin.Y));
-                        scene3D.objects3D[i].vertexes3D[j].Z = Convert.ToSingle(GeoUTIL.NormalizeValue(scene3D.objects3D[i].vertexes3D[j].Z, max.Z, min.Z, nmax.Z, nmin.Z));
+                        scene3D.objects3D[i].vertexes3D[j].X = GeoUTIL.NormalizeValue(scene3D.objects3D[i].vertexes3D[j].X, max.X, min.X, nmax.X, nmin.X);
+                        scene3D.objects3D[i].vertexes3D[j].Y = GeoUTIL.NormalizeValue(scene3D.objects3D[i].vertexes3D[j].Y, max.Y, min.Y, nmax.Y, nmin.Y);
+                        scene3D.objects3D[i].vertexes3D[j].Z = GeoUTIL.NormalizeValue(scene3D.objects3D[i].vertexes3D[j].Z, max.Z, min.Z, nmax.Z, nmin.Z);
                     }
                 }
             }
@@ -394,9 +394,9 @@ namespace Geo3D
         // Loads data about superiority and inclination
         private static void LoadAddInformation(Scene3D scene3D, BinaryReader bf)
         {
-            scene3D.superiorityMax = (float)bf.ReadSingle();
-            scene3D.superiorityMin = (float)bf.ReadSingle();
-            scene3D.superiorityJump = (float)bf.ReadSingle();
+            scene3D.superiorityMax = bf.ReadSingle();
+            scene3D.superiorityMin = bf.ReadSingle();
+            scene3D.superiorityJump = bf.ReadSingle();
         }
 
         #endregion

@@ -722,10 +722,10 @@ namespace Geo3D
         /// </summary>
         public void LoadSubCrossSection(Device device, Scene3D scene3D, BinaryReader bf)
         {
-            this.xNormalizedStart = (float)bf.ReadSingle();
-            this.yNormalizedStart = (float)bf.ReadSingle();
-            this.xNormalizedEnd = (float)bf.ReadSingle();
-            this.yNormalizedEnd = (float)bf.ReadSingle();
+            this.xNormalizedStart = bf.ReadSingle();
+            this.yNormalizedStart = bf.ReadSingle();
+            this.xNormalizedEnd = bf.ReadSingle();
+            this.yNormalizedEnd = bf.ReadSingle();
 
             this.xStart = GeoUTIL.NormalizeValue(this.xNormalizedStart, scene3D.max.X, scene3D.min.X, scene3D.nmax.X, scene3D.nmin.X);
             this.yStart = GeoUTIL.NormalizeValue(this.yNormalizedStart, scene3D.max.Y, scene3D.min.Y, scene3D.nmax.Y, scene3D.nmin.Y);
@@ -733,13 +733,13 @@ namespace Geo3D
             this.xEnd = GeoUTIL.NormalizeValue(this.xNormalizedEnd, scene3D.max.X, scene3D.min.X, scene3D.nmax.X, scene3D.nmin.X);
             this.yEnd = GeoUTIL.NormalizeValue(this.yNormalizedEnd, scene3D.max.Y, scene3D.min.Y, scene3D.nmax.Y, scene3D.nmin.Y);
 
-            this.lengthSubCrossSection = (float)bf.ReadSingle();
+            this.lengthSubCrossSection = bf.ReadSingle();
 
             this.subCrossSectionNormalizedPoints = new List<PointF>();
             int subCrossSectionNormalizedPointsSize = bf.ReadInt32();
             for (int k = 0; k < subCrossSectionNormalizedPointsSize; k++)
             {
-                this.subCrossSectionNormalizedPoints.Add(new PointF((float)bf.ReadSingle(), (float)bf.ReadSingle()));
+                this.subCrossSectionNormalizedPoints.Add(new PointF(bf.ReadSingle(), bf.ReadSingle()));
             }
 
             this.subCrossSectionPicture = new List<List<CustomVertex.PositionColored[]>>();
@@ -756,9 +756,9 @@ namespace Geo3D
                         {
                             
                             mesh[c].Color = bf.ReadInt32();
-                            mesh[c].X = (float)bf.ReadSingle();
-                            mesh[c].Y = (float)bf.ReadSingle();
-                            mesh[c].Z = (float)bf.ReadSingle();
+                            mesh[c].X = bf.ReadSingle();
+                            mesh[c].Y = bf.ReadSingle();
+                            mesh[c].Z = bf.ReadSingle();
 
                         }
                         sett.Add(mesh);
@@ -807,9 +807,9 @@ namespace Geo3D
                     for (int c = 0; c < 2; c++)
                     {
                         mesh[c].Color = bf.ReadInt32();
-                        mesh[c].X = (float)bf.ReadSingle();
-                        mesh[c].Y = (float)bf.ReadSingle();
-                        mesh[c].Z = (float)bf.ReadSingle();
+                        mesh[c].X = bf.ReadSingle();
+                        mesh[c].Y = bf.ReadSingle();
+                        mesh[c].Z = bf.ReadSingle();
 
                     }
                     sett.Add(mesh);
@@ -824,25 +824,25 @@ namespace Geo3D
             //not recalc the surface again (to avoid imprecision)
             for (int i = 0; i < 6; i++)
             {
-                this.subCrossSectionNormalizeSurface[i].X = (float)bf.ReadSingle();
+                this.subCrossSectionNormalizeSurface[i].X = bf.ReadSingle();
                 // The scene-unit surface is derived from the stored normalized one, so both come
                 // from the same saved values. Normals and texture coordinates are shared between
                 // them.
                 this.subCrossSectionSurface[i].X = GeoUTIL.NormalizeValue(this.subCrossSectionNormalizeSurface[i].X, scene3D.max.X, scene3D.min.X, scene3D.nmax.X, scene3D.nmin.X);
-                this.subCrossSectionNormalizeSurface[i].Y = (float)bf.ReadSingle();
+                this.subCrossSectionNormalizeSurface[i].Y = bf.ReadSingle();
                 this.subCrossSectionSurface[i].Y = GeoUTIL.NormalizeValue(this.subCrossSectionNormalizeSurface[i].Y, scene3D.max.Y, scene3D.min.Y, scene3D.nmax.Y, scene3D.nmin.Y);
-                this.subCrossSectionNormalizeSurface[i].Z = (float)bf.ReadSingle();
+                this.subCrossSectionNormalizeSurface[i].Z = bf.ReadSingle();
                 this.subCrossSectionSurface[i].Z = GeoUTIL.NormalizeValue(this.subCrossSectionNormalizeSurface[i].Z, scene3D.max.Z, scene3D.min.Z, scene3D.nmax.Z, scene3D.nmin.Z);
 
-                this.subCrossSectionNormalizeSurface[i].Nx = (float)bf.ReadSingle();
+                this.subCrossSectionNormalizeSurface[i].Nx = bf.ReadSingle();
                 this.subCrossSectionSurface[i].Nx = this.subCrossSectionNormalizeSurface[i].Nx;
-                this.subCrossSectionNormalizeSurface[i].Ny = (float)bf.ReadSingle();
+                this.subCrossSectionNormalizeSurface[i].Ny = bf.ReadSingle();
                 this.subCrossSectionSurface[i].Ny = this.subCrossSectionNormalizeSurface[i].Ny;
-                this.subCrossSectionNormalizeSurface[i].Nz = (float)bf.ReadSingle();
+                this.subCrossSectionNormalizeSurface[i].Nz = bf.ReadSingle();
                 this.subCrossSectionSurface[i].Nz = this.subCrossSectionNormalizeSurface[i].Nz;
-                this.subCrossSectionNormalizeSurface[i].Tu = (float)bf.ReadSingle();
+                this.subCrossSectionNormalizeSurface[i].Tu = bf.ReadSingle();
                 this.subCrossSectionSurface[i].Tu = this.subCrossSectionNormalizeSurface[i].Tu;
-                this.subCrossSectionNormalizeSurface[i].Tv = (float)bf.ReadSingle();
+                this.subCrossSectionNormalizeSurface[i].Tv = bf.ReadSingle();
                 this.subCrossSectionSurface[i].Tv = this.subCrossSectionNormalizeSurface[i].Tv;
 
             }
