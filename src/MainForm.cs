@@ -12,8 +12,8 @@ using Microsoft.DirectX.Direct3D;
 namespace Geo3D
 {
     /// <summary>
-    /// The main window: one device on the viewport, one scene, and the panels and menus that set
-    /// every job going.
+    /// The main window: one device on the viewport, one scene, and the panels and menus that
+    /// start each task.
     /// </summary>
     public class MainForm : Form
     {
