@@ -33,20 +33,20 @@ namespace Geo3D
       this.Text = this.rm.GetString("borehole_Well_profile");
     }
 
-    private void Form2_Load(object sender, System.EventArgs e)
+    private void ProfilOtworu_Load(object sender, System.EventArgs e)
     {
             InitializeDirectX();
             Render();
     }
 
-    private void Form2_Resize(object sender, System.EventArgs e)
+    private void ProfilOtworu_Resize(object sender, System.EventArgs e)
     {
             // Resizing only invalidates the window. The Paint handler then does the actual
             // drawing.
             Invalidate();
     }
 
-    private void Form2_Paint(object sender, PaintEventArgs e)
+    private void ProfilOtworu_Paint(object sender, PaintEventArgs e)
     {
             // A paint can happen before Load has created the device.
             if (device != null)
@@ -57,13 +57,13 @@ namespace Geo3D
             }
     }
 
-    private void Form2_FormClosed(object sender, FormClosedEventArgs e)
+    private void ProfilOtworu_FormClosed(object sender, FormClosedEventArgs e)
     {
             // The device is created in Load and released when the window closes.
             device.Dispose();
     }
 
-    private void Form2_Move(object sender, EventArgs e)
+    private void ProfilOtworu_Move(object sender, EventArgs e)
     {
 
     }
@@ -131,11 +131,11 @@ namespace Geo3D
             MinimizeBox = false;
             this.Name = "ProfilOtworu";
             TopMost = true;
-            this.FormClosed += new FormClosedEventHandler(Form2_FormClosed);
-            this.Load += new EventHandler(Form2_Load);
-            this.Paint += new PaintEventHandler(this.Form2_Paint);
-            this.Move += new System.EventHandler(this.Form2_Move);
-            this.Resize += new System.EventHandler(this.Form2_Resize);
+            this.FormClosed += new FormClosedEventHandler(ProfilOtworu_FormClosed);
+            this.Load += new EventHandler(ProfilOtworu_Load);
+            this.Paint += new PaintEventHandler(this.ProfilOtworu_Paint);
+            this.Move += new System.EventHandler(this.ProfilOtworu_Move);
+            this.Resize += new System.EventHandler(this.ProfilOtworu_Resize);
             ResumeLayout(false);
 		}
 	}
