@@ -124,7 +124,7 @@ namespace Geo3D
         // Imports each file as a 3D block, or as a fault surface while Fault surfaces is checked
         public void ImportObjects(string[] filenames)
         {
-            int type = menuFaultSurfaces.Checked ? 2 : 1;
+            int type = menuFaultSurfaces.Checked ? OBJ_TYPE.FAULT : OBJ_TYPE.BUILDING;
             int progress = 0;
             progressBar.Maximum = 1;
             foreach (string filename in filenames)
@@ -632,7 +632,7 @@ namespace Geo3D
             if (index == -1)
                 return;
 
-            string question = scene3D.objects3D[index].type == 2 ? "messages_Delete_fault" : "messages_Delete_object";
+            string question = scene3D.objects3D[index].type == OBJ_TYPE.FAULT ? "messages_Delete_fault" : "messages_Delete_object";
             if (MessageBox.Show(rm.GetString(question), "", MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
                 scene3D.RemoveObjectFromScene(device, superiority, index, fontColor);

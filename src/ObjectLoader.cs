@@ -111,9 +111,9 @@ namespace Geo3D
                 // File type 1 stays as 1 and file type 3 becomes 2. Any other value leaves
                 // obj.type at its default.
                 if (type == 1)
-                    obj.type = 1;
+                    obj.type = OBJ_TYPE.BUILDING;
                 if (type == 3)
-                    obj.type = 2;
+                    obj.type = OBJ_TYPE.FAULT;
 
                 bf.ReadByte();
 
@@ -265,13 +265,13 @@ namespace Geo3D
                 // Type 1 objects are inserted in front of all type 2 objects, in the order they
                 // are read; type 2 objects are appended. Objects of any other type get a mesh but
                 // are not added to the scene.
-                if (obj.type == 1)
+                if (obj.type == OBJ_TYPE.BUILDING)
                 {
                     scene3D.objects3D.Insert(insertIndex, obj);
                     insertIndex++;
                 }
 
-                if (obj.type == 2)
+                if (obj.type == OBJ_TYPE.FAULT)
                     scene3D.objects3D.Add(obj);
 
                 bW.ReportProgress((int)bf.BaseStream.Position);

@@ -297,14 +297,14 @@ namespace Geo3D
         {
             // Only types 1 and 2 are inserted. Any other type still triggers renormalization and a
             // grid rebuild.
-            if (type == 1)
+            if (type == OBJ_TYPE.BUILDING)
             {
                 int index = 0;
 
                 //boreholes are at the end of the objects3D list
                 for (int i = 0; i < objects3D.Count; i++)
                 {
-                    if (objects3D[i].type == 2)
+                    if (objects3D[i].type == OBJ_TYPE.FAULT)
                         break;
                     else
                         index++;
@@ -314,7 +314,7 @@ namespace Geo3D
                 // the new surface goes before all boreholes.
                 objects3D.Insert(index, object3D); //squares are inserted before boreholes
             }
-            if (type == 2)
+            if (type == OBJ_TYPE.FAULT)
                 objects3D.Add(object3D);
 
             // Every change renormalizes the whole scene, because a new object can widen the extent

@@ -250,7 +250,7 @@ namespace Geo3D
 
                 for (int i = 0; i < scene3D.objects3D.Count; i++)
                 {
-                    if (scene3D.objects3D[i].type == 1) //borehole
+                    if (scene3D.objects3D[i].type == OBJ_TYPE.BUILDING) //borehole
                     {
                         if (scene3D.objects3D[i].mesh.Intersect(raySection, direction, out allHits)) //data with normalized numbers
                         {
@@ -315,7 +315,7 @@ namespace Geo3D
 
             for (int i = 0; i < scene3D.objects3D.Count; i++)
             {
-                if (scene3D.objects3D[i].type == 2) //fault
+                if (scene3D.objects3D[i].type == OBJ_TYPE.FAULT) //fault
                 {
                    List<List<DistanceColor>> subCrossSectionForFault = new List<List<DistanceColor>>();
                     for (int p = 0; p < this.subCrossSectionNormalizedPoints.Count; p++)
